@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.IO;
+using RENBEBEX.Integration.LocalAgent.Common;
+using System.Reflection;
+using System.Configuration;
+using RENBEBEX.Integration.LocalAgent.Monitoring;
+
+namespace RENBEBEX.Integration.HL7.Core
+{
+    public abstract class PassthroughHL7MessageProcessor : MessageProcessor
+    {
+        protected abstract IMessageProcessingResult CreatePassthroughResult(Message msg, string passthroughAckResponse);
+
+        protected abstract IMessageProcessingResult CreateSuccessResult(Message msg);
+
+        protected abstract IMessageProcessingResult CreateFailureResult(Message msg, Exception e);
+
+        protected abstract string TransmitMessage(PassthroughHL7Message message);
+
+        #region Constructor/Tear-Down
+
+        protected PassthroughHL7MessageProcessor()
+        {
+        }
+
+        #endregion
+
+        #region Private message processing methods
+
+        /// <summary>
+        /// Writes the raw message text to MessageData under the assembly folder, creating the
+        /// folder on first use.
+        /// </summary>
+        private void LogMessageToFile(PassthroughHL7Message message)
+        {
+            // CodeBase is a file URI. After GetDirectoryName the path begins with "file:\", and
+            // removing six characters leaves a plain local path.
+            string sLogPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Remove(0, 6);
+            sLogPath += "\\MessageData\\";
+
+            // make sure our directory exists
+            if (!Directory.Exists(sLogPath))
+            {
+                Directory.CreateDirectory(sLogPath);
+            }
+
+            const string msgFormat = "Message{0}.txt";
+            // File time counts 100-nanosecond ticks, so names differ unless two messages are
+            // written in the same tick. In that case the later write overwrites the earlier one.
+            string dtPostfix = DateTime.Now.ToFileTime().ToString();
+
+            string sOut = string.Format(msgFormat, dtPostfix);
+            string sFullPath = string.Format("{0}{1}", sLogPath, sOut);
+
+            using (StreamWriter writer = new StreamWriter(sFullPath, false, Encoding.UTF8))
+            {
+                writer.Write(message.DocumentData);
+                writer.Close();
+            }
+        }
+
+        /// <summary>
+        /// Responsible for actually handling the message once it has been passed to the translator. This is now
+        /// the HL7D passthrough version.
+        /// </summary>
+        /// <param name="msg">http message</param>
+        /// <returns>message result for passthrough</returns>
+        protected override IMessageProcessingResult ProcessMessage(Message msg)
+        {
+            IMessageProcessingResult success;
+
+            try
+            {
+                // This exception is handled by the general catch below, which builds a failure
+                // result with a null message.
+                if (msg == null)
+                {
+                    throw new ArgumentNullException("msg");
+                }
+
+                // A message of another type leaves HL7Msg null. The next dereference throws and is
+                // reported as a failure result.
+                PassthroughHL7Message HL7Msg = msg as PassthroughHL7Message;
+
+                if (LocalAgentTrace.TraceSwitch.TraceInfo)
+                {
+                    LocalAgentTrace.WriteLine("PassthroughHL7MessageProcessor::Processing Message ID: {0}", new object[] { msg.ID.ToString() });
+                }
+
+                #region Logging
+                if (LocalAgentTrace.TraceSwitch.TraceInfo)
+                {
+                    LocalAgentTrace.WriteLine("PassthroughHL7MessageProcessor::Message ID: {0}, Test Mode = {1}", new object[] { msg.ID.ToString(), this.IsTestMode.ToString() });
+                }
+                #endregion
+
+                // The match is exact and case-sensitive. Configured entries are not trimmed, so
+                // "A, B" yields " B", which never matches. A missing setting gives a null array,
+                // and that throws into the general failure path.
+                int iarrpos = Array.IndexOf(SupportedMessageTypes, HL7Msg.HL7MessageType);
+
+                if (iarrpos < 0)
+                {
+                    #region Unsupported Messages
+                    if (LocalAgentTrace.TraceSwitch.TraceInfo)
+                    {
+                        LocalAgentTrace.WriteLine("PassthroughHL7MessageProcessor::Unsupported MessageType ({0}) specified.", new object[] { HL7Msg.HL7MessageType });
+                    }
+                    MonitoringAgent monitoringAgent = new MonitoringAgent("Passthrough", base.AuthenticationProfile);
+                    Guid guid = new Guid();
+                    monitoringAgent.LogError(guid, "PassthroughHL7MessageProcessor::Unsupported MessageType (" + HL7Msg.HL7MessageType + ") specified.");
+                    // This exception type is what routes control to the unsupported-type handler.
+                    // Any ArgumentOutOfRangeException raised while sending takes that path too.
+                    throw new ArgumentOutOfRangeException("HL7MessageType", HL7Msg.HL7MessageType, "Unexpected message type");
+                    #endregion
+                }
+
+                string response = this.SendMessages(HL7Msg);
+
+                success = CreatePassthroughResult(msg, response);
+            }
+            catch (ArgumentOutOfRangeException outOfRange)
+            {
+                // Unsupported message type code path
+                if (UnsupportedMessageResponse == UnsupportedMessageResponse.SendNAK)
+                {
+                    success = CreateFailureResult(msg, new ArgumentOutOfRangeException("msg", "Unexpected message type " + outOfRange.ActualValue));
+                }
+                else if (UnsupportedMessageResponse == UnsupportedMessageResponse.SendACK)
+                {
+                    success = CreateSuccessResult(msg);
+                }
+                else
+                {
+                    LocalAgentTrace.WriteLine("Unexpected message type " + msg.GetType().Name, new object[0]);
+                    // With NoResponse, the caller receives a null result.
+                    success = null;
+                }
+            }
+            catch (Exception e)
+            {
+                LogException(e);
+                success = CreateFailureResult(msg, e);
+            }
+
+            return success;
+        }
+
+        virtual protected string SendMessages(PassthroughHL7Message message)
+        {
+            // In test mode the message is only written to disk and never transmitted.
+            if (this.IsTestMode == true)
+            {
+                LogMessageToFile(message);
+                return "Message Logged to File";
+            }
+            else
+            {
+                // Outside test mode the file copy is written before transmission, so it exists
+                // even if transmission fails.
+                if (this.ShouldLogFiles)
+                {
+                    LogMessageToFile(message);
+                }
+                return this.TransmitMessage(message);
+            }
+        }
+
+        #endregion
+
+        #region Optional Processor Configuration Settings
+
+        protected bool ShouldLogFiles
+        {
+            get
+            {
+                string use;
+                bool result;
+                // The default is false when the setting is missing or not a valid boolean.
+                return (base.Settings.TryGetValue("LogFiles", out use)) ? (bool.TryParse(use, out result)) ? result : false : false;
+            }
+        }
+
+        /// <summary>
+        /// flag to send responses.
+        /// </summary>
+        protected bool ShouldSendResponses
+        {
+            get
+            {
+                string use;
+                bool result;
+                // Unlike the other flags, this one defaults to true when missing or unparsable.
+                return (base.Settings.TryGetValue("sendResponses", out use)) ? (bool.TryParse(use, out result)) ? result : true : true;
+            }
+        }
+
+        /// <summary>
+        /// flag to use cache.
+        /// </summary>
+        protected bool UseCache
+        {
+            get
+            {
+                string use;
+                bool result;
+                return (base.Settings.TryGetValue("useCache", out use)) ? (bool.TryParse(use, out result)) ? result : false : false;
+            }
+        }
+
+        /// <summary>
+        /// How to handle unsupported HL7 message types.
+        /// </summary>
+        protected UnsupportedMessageResponse UnsupportedMessageResponse
+        {
+            get
+            {
+                string use;
+                UnsupportedMessageResponse enumValue;
+                if (base.Settings.TryGetValue("unsupportedMessageResponse", out use))
+                {
+                    try
+                    {
+                        // The parse is case-sensitive. Unknown names fall back to NoResponse,
+                        // while numeric strings parse as the matching value.
+                        enumValue = (UnsupportedMessageResponse)Enum.Parse(typeof(UnsupportedMessageResponse), use);
+                    }
+                    catch
+                    {
+                        enumValue = UnsupportedMessageResponse.NoResponse;
+                    }
+                }
+                else
+                {
+                    return UnsupportedMessageResponse.NoResponse;
+                }
+
+                return enumValue;
+            }
+        }
+
+        /// <summary>
+        /// Supported Message Types sent to the processor
+        /// </summary>
+        protected string[] SupportedMessageTypes
+        {
+            get
+            {
+                string use;
+
+                // This is null when unset, so every message type fails the lookup.
+                return (base.Settings.TryGetValue("supportedMessageTypes", out use)) ? use.Split(',') : null;
+            }
+        }
+
+        #endregion
+    }
+}

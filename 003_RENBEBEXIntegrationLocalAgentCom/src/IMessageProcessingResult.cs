@@ -1,0 +1,10 @@
+namespace RENBEBEX.Integration.LocalAgent.Common
+{
+	public interface IMessageProcessingResult
+	{
+		/// <summary>
+		/// Returning null means no response is sent.
+		/// </summary>
+		IMessageResponse CreateResponse();
+	}
+}
