@@ -135,6 +135,10 @@ namespace RENBEBEX.Integration.HL7.PassthroughAdapter
 
         protected override string StatusCode { get { return "AE"; } }
         protected override string ErrorInformation { get { return m_error.Message; } }
+
+        #region Member Variables
+        Exception m_error;
+        #endregion
     }
 
     /// <summary>
