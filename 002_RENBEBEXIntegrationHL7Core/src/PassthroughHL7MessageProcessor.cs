@@ -35,9 +35,9 @@ namespace RENBEBEX.Integration.HL7.Core
         /// </summary>
         private void LogMessageToFile(PassthroughHL7Message message)
         {
-            // CodeBase is a file URI. After GetDirectoryName the path begins with "file:\", and
-            // removing six characters leaves a plain local path.
-            string sLogPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Remove(0, 6);
+            // CodeBase is a file URI, for example "file:///C:/Agent/a.dll"; its local path gives the
+            // folder of the assembly on any platform.
+            string sLogPath = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             sLogPath += "\\MessageData\\";
 
             // make sure our directory exists

@@ -20,8 +20,18 @@ namespace RENBEBEX.Integration.Tests
 			Assert.IsType<PassthroughMessageProcessor>(Assert.Single(m_agent.Processors));
 			Assert.Contains("Unable to load crosswalk file", m_agent.Trace);
 
-			using (var client = new TcpClient("127.0.0.1", 10891))
+			using (TcpClient client = AgentFixture.Connect(10891))
 				Assert.True(client.Connected);
+		}
+
+		[Fact]
+		public void FramedAdtMessageGetsTheAckThatTheInboundServiceBuiltForIt()
+		{
+			string ack = AgentFixture.SendMllp(10791, "\u001C\r", AgentFixture.Frame(AgentFixture.Adt("JOB2")));
+
+			Assert.StartsWith("\u000BMSH|^~\\&|AGENT|GENERAL|LAB|FAC|", ack);
+			Assert.EndsWith("||ACK|JOB2|P|2.3\rMSA|AA|JOB2\r\u001C\r", ack);
+			Assert.Contains("SC_USERNAME=agent SC_ACCOUNTID=1001 vendorId=V-LAB accountId=2002 interfaceType=ORU MSH=MSH|^~\\&|LAB|FAC|AGENT|GENERAL|20261214101500||ADT^A01|JOB2|", m_agent.ServiceLog);
 		}
 	}
 }
