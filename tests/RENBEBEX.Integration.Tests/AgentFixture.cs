@@ -19,8 +19,9 @@ namespace RENBEBEX.Integration.Tests
 {
 	/// <summary>
 	/// Starts, once for the "Agent" tests, the inbound web service stand-in on the port that the
-	/// program's App.config points at, the program itself as a user does, in a folder of its own,
-	/// and the processors of this assembly's App.config through the program's own start. Under Mono
+	/// program's App.config points at, the program itself as a user does, from a folder of its own
+	/// that its App.config names for its in and out folders instead of /tmp/hl7, and the processors
+	/// of this assembly's App.config through the program's own start. Under Mono
 	/// the web service URL is read from the config of the entry program only, so messages reach the
 	/// stand-in through the started program. The stand-in's lines and the trace are kept.
 	/// </summary>
@@ -37,9 +38,12 @@ namespace RENBEBEX.Integration.Tests
 			new Thread(() => InboundWebService.Program.Serve(listener)) { IsBackground = true }.Start();
 
 			Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(Folder, "hl7", "in"));
-			Directory.CreateDirectory(Path.Combine(Folder, "hl7", "out"));
-			string program = Path.Combine(Path.GetDirectoryName(new Uri(typeof(Program).Assembly.CodeBase).LocalPath), "RENBEBEX.Integration.LocalAgent.Service.exe");
+			Directory.CreateDirectory(Path.Combine(Folder, "in"));
+			Directory.CreateDirectory(Path.Combine(Folder, "out"));
+			foreach (string file in Directory.GetFiles(Path.GetDirectoryName(new Uri(typeof(Program).Assembly.CodeBase).LocalPath), "RENBEBEX.Integration.*"))
+				File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
+			string program = Path.Combine(Folder, "RENBEBEX.Integration.LocalAgent.Service.exe");
+			File.WriteAllText(program + ".config", File.ReadAllText(program + ".config").Replace("/tmp/hl7/", Folder + "/"));
 			var startInfo = new ProcessStartInfo("mono", program) { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true };
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
 			m_program = Process.Start(startInfo);
@@ -51,7 +55,7 @@ namespace RENBEBEX.Integration.Tests
 		}
 
 		/// <summary>
-		/// The working folder of the started program, which polls its hl7/in folder.
+		/// The folder of the started program, which polls its "in" folder and answers in "out".
 		/// </summary>
 		public string Folder { get; private set; }
 
