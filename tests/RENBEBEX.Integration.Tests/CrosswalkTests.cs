@@ -26,6 +26,7 @@ namespace RENBEBEX.Integration.Tests
 			Assert.Equal("Male", loaded.GetZenleZaEquivalent(CodeType.Gender, 8, "m"));
 			Assert.Equal("Unknown", loaded.GetZenleZaEquivalent(CodeType.Gender, 8, "F"));
 			Assert.Null(loaded.GetZenleZaEquivalent(CodeType.Race, 7, "M"));
+			File.Delete(file);
 		}
 
 		[Fact]
@@ -43,6 +44,7 @@ namespace RENBEBEX.Integration.Tests
 			File.WriteAllText(file, "previous");
 			Assert.Throws<InvalidCrosswalkException>(() => crosswalk.Save(file));
 			Assert.Equal("previous", File.ReadAllText(file));
+			File.Delete(file);
 		}
 	}
 }
