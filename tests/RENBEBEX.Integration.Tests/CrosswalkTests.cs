@@ -11,10 +11,10 @@ namespace RENBEBEX.Integration.Tests
 		public void SavedCrosswalkLoadsBackAndLooksUpFacilityThenAccountWideThenDefault()
 		{
 			var crosswalk = new Crosswalk(1001);
+			crosswalk.Add(CodeType.Gender, 7).Add(new CrosswalkItem { externalCode = "m", internalCode = "Man" });
 			CrosswalkEntry accountWide = crosswalk.Add(CodeType.Gender, null);
 			accountWide.Add(new CrosswalkItem { externalCode = "M", internalCode = "Male" });
 			accountWide.@default = "Unknown";
-			crosswalk.Add(CodeType.Gender, 7).Add(new CrosswalkItem { externalCode = "m", internalCode = "Man" });
 			string file = Path.GetTempFileName();
 
 			crosswalk.Save(file);

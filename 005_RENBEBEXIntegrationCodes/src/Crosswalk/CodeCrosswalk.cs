@@ -60,7 +60,7 @@ namespace RENBEBEX.Integration.Codes.Crosswalk {
                 List<CrosswalkEntry> codes = new List<CrosswalkEntry>(Code);
                 CrosswalkEntry found = codes.Find(
                     delegate(CrosswalkEntry entry) {
-                        return entry.codeType == code.ToString(); 
+                        return entry.codeType == code.ToString() && !entry.facilitySpecified; 
                 });
                 return found;
             }

@@ -88,8 +88,6 @@ namespace RENBEBEX.Integration.Codes.Crosswalk
                 if (facilityID.HasValue)
                     return this[code, (long)facilityID];
 
-                // The single-argument lookup matches on code type alone, so it can also return a
-                // facility-specific entry if one appears earlier in the list.
                 return this[code];
             }
         }
@@ -111,8 +109,7 @@ namespace RENBEBEX.Integration.Codes.Crosswalk
 
         public CrosswalkEntry Add(CodeType code, long? facilityID)
         {
-            // Duplicates are checked with the same lookup used for reads. Adding an account-wide
-            // entry after any facility entry of the same type therefore throws.
+            // Duplicates are checked with the same lookup used for reads.
             CrosswalkEntry entry = this[code, facilityID];
             if (entry != null)
                 throw new InvalidOperationException(
