@@ -50,9 +50,9 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 
 			if (match.Success)
 			{
-				// Convert.ToDateTime uses the current culture, so the month/day/year text built
-				// below is read properly only under cultures that put the month first.
-				DateTime dtFile = Convert.ToDateTime(ConvertToValidDateString(match.Value));
+				// The month/day/year text built below is read with the invariant culture, which
+				// puts the month first, whatever the current culture.
+				DateTime dtFile = Convert.ToDateTime(ConvertToValidDateString(match.Value), System.Globalization.CultureInfo.InvariantCulture);
 
 				return dtFile;
 			}

@@ -219,16 +219,16 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 
 			if (ShouldSendResponse && response != null && response.Response != null)
 			{
-				// Names have one-second resolution, for example 20240131235959.hl7; CreateNew
-				// throws when a second response falls in the same second, and the file then goes
-				// to the error archive.
-				string outputFile = String.Format("{0}{1}{2}{3}{4}{5}{6}",
+				// Names are the time with seven digits of the second's fraction, for example
+				// 202401312359591234567.hl7, so responses written in the same second stay apart.
+				string outputFile = String.Format("{0}{1}{2}{3}{4}{5}{6}{7}",
 								DateTime.Now.Year.ToString("0000"),
 								DateTime.Now.Month.ToString("00"),
 								DateTime.Now.Day.ToString("00"),
 								DateTime.Now.Hour.ToString("00"),
 								DateTime.Now.Minute.ToString("00"),
 								DateTime.Now.Second.ToString("00"),
+								DateTime.Now.ToString("fffffff"),
 								".hl7");
 				// The response path is joined without a separator, so it too must end in one.
 				string file = string.Format("{0}{1}", m_responsePath, outputFile);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -20,16 +21,21 @@ namespace RENBEBEX.Integration.Tests
 		[Fact]
 		public void DroppedMessageFileGetsTheInboundServiceAckAsResponseAndIsArchived()
 		{
-			string written = Path.Combine(m_agent.Folder, "job3.tmp");
-			File.WriteAllText(written, AgentFixture.Adt("JOB3"));
-			File.Move(written, Path.Combine(m_agent.Folder, "in", "job3.hl7"));
+			string[] controlIDs = { "JOB3A", "JOB3B" };
+			foreach (string controlID in controlIDs)
+				File.WriteAllText(Path.Combine(m_agent.Folder, controlID + ".tmp"), AgentFixture.Adt(controlID));
+			foreach (string controlID in controlIDs)
+				File.Move(Path.Combine(m_agent.Folder, controlID + ".tmp"), Path.Combine(m_agent.Folder, "in", controlID + ".hl7"));
 
-			WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*job3.hl7");
+			WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*JOB3A.hl7");
+			WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*JOB3B.hl7");
 
-			string response = Assert.Single(Directory.GetFiles(Path.Combine(m_agent.Folder, "out")));
-			Assert.Matches(@"^\d{14}\.hl7$", Path.GetFileName(response));
-			Assert.StartsWith("MSH|^~\\&|AGENT|GENERAL|LAB|FAC|", File.ReadAllText(response));
-			Assert.EndsWith("||ACK|JOB3|P|2.3\rMSA|AA|JOB3\r", File.ReadAllText(response));
+			string[] responses = Directory.GetFiles(Path.Combine(m_agent.Folder, "out"));
+			Assert.Equal(2, responses.Length);
+			Assert.All(responses, response => Assert.Matches(@"^\d{21}\.hl7$", Path.GetFileName(response)));
+			Assert.All(responses, response => Assert.StartsWith("MSH|^~\\&|AGENT|GENERAL|LAB|FAC|", File.ReadAllText(response)));
+			Assert.Equal(controlIDs.Select(controlID => "||ACK|" + controlID + "|P|2.3\rMSA|AA|" + controlID + "\r"),
+				responses.Select(response => File.ReadAllText(response)).Select(text => text.Substring(text.IndexOf("||ACK|"))).OrderBy(text => text));
 		}
 
 		[Fact]
@@ -44,17 +50,26 @@ namespace RENBEBEX.Integration.Tests
 		}
 
 		[Fact]
-		public void FilesAreOrderedByTheirNamePrefixBeforeTheirCreationTime()
+		public void FilesAreOrderedByTheirNamePrefixBeforeTheirCreationTimeInAnyCulture()
 		{
 			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-			string[] written = { "plain.hl7", "202001010905_b.hl7", "202001010900_a.hl7" };
+			string[] written = { "plain.hl7", "202001151000_jan15.hl7", "202001051000_jan5.hl7", "202001020900_jan2.hl7" };
 			foreach (string name in written)
 				File.WriteAllText(Path.Combine(folder, name), string.Empty);
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
 
 			FileInfoWrapper[] files = written.Select(name => new FileInfoWrapper(new FileInfo(Path.Combine(folder, name)))).ToArray();
-			Array.Sort(files);
+			try
+			{
+				Array.Sort(files);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 
-			Assert.Equal(new[] { "202001010900_a.hl7", "202001010905_b.hl7", "plain.hl7" }, files.Select(file => file.Value.Name));
+			Assert.Equal(new[] { "202001020900_jan2.hl7", "202001051000_jan5.hl7", "202001151000_jan15.hl7", "plain.hl7" }, files.Select(file => file.Value.Name));
 			Directory.Delete(folder, true);
 		}
 
