@@ -72,7 +72,6 @@ namespace RENBEBEX.Integration.HL7.Core
         {
             MessageRoutingConfigurationElement messageRouting = null;
 
-            // With no rules configured this returns null, and the defaults are not applied.
             if (this.RoutingRules.Count > 0)
             {
                 foreach (MessageRoutingConfigurationElement element in this.RoutingRules)
@@ -84,18 +83,18 @@ namespace RENBEBEX.Integration.HL7.Core
                         messageRouting = element;
                     }
                 }
+            }
 
-                // Defaults are used only when rules exist but none match. The result is a new
-                // element each time and is not added to the collection.
-                if (messageRouting == null)
-                {
-                    messageRouting = new MessageRoutingConfigurationElement();
-                    messageRouting.VendorInterfaceID = this.DefaultVendorInterfaceID;
-                    messageRouting.AccountID = this.DefaultAccountID;
-                    messageRouting.UserName = this.DefaultUserName;
-                    messageRouting.Password = this.DefaultPassword;
-                    messageRouting.InterfaceType = this.DefaultInterfaceType;
-                }
+            // Defaults are used when no rule matches, also when there are no rules. The result is
+            // a new element each time and is not added to the collection.
+            if (messageRouting == null)
+            {
+                messageRouting = new MessageRoutingConfigurationElement();
+                messageRouting.VendorInterfaceID = this.DefaultVendorInterfaceID;
+                messageRouting.AccountID = this.DefaultAccountID;
+                messageRouting.UserName = this.DefaultUserName;
+                messageRouting.Password = this.DefaultPassword;
+                messageRouting.InterfaceType = this.DefaultInterfaceType;
             }
             
             return messageRouting;

@@ -103,8 +103,7 @@ namespace RENBEBEX.Integration.HL7.Core
         /// </summary>
         public MessageRoutingConfigurationElement RoutingRule
         {
-            // This is null when the configuration has no routing rules. Sender is MSH-3 and
-            // ReceivingFacility is MSH-6.
+            // Sender is MSH-3 and ReceivingFacility is MSH-6.
             get { return m_RoutingConfiguration.GetRoutingRule(this.Sender, this.ReceivingFacility); }
         }
 

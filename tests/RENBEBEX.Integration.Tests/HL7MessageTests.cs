@@ -61,7 +61,7 @@ namespace RENBEBEX.Integration.Tests
 		}
 
 		[Fact]
-		public void RoutingFallsBackToTheDefaultsAndIsNullWithoutRules()
+		public void RoutingFallsBackToTheDefaultsAlsoWithoutRules()
 		{
 			MessageRoutingConfigurationElement rule = new PassthroughHL7Message(ADT.Replace("Lab", "PHARMACY"), null).RoutingRule;
 
@@ -70,7 +70,12 @@ namespace RENBEBEX.Integration.Tests
 			Assert.Equal("agent", rule.UserName);
 			Assert.Equal("secret", rule.Password);
 			Assert.Equal("ADT", rule.InterfaceType);
-			Assert.Null(new MessageRoutingConfiguration().GetRoutingRule("LAB", "GENERAL"));
+
+			var withoutRules = new MessageRoutingConfiguration { DefaultVendorInterfaceID = "V-NONE", DefaultAccountID = 7, DefaultInterfaceType = "ORU" };
+			rule = withoutRules.GetRoutingRule("LAB", "GENERAL");
+			Assert.Equal("V-NONE", rule.VendorInterfaceID);
+			Assert.Equal(7, rule.AccountID);
+			Assert.Equal("ORU", rule.InterfaceType);
 		}
 
 		[Fact]
