@@ -45,7 +45,7 @@ namespace RENBEBEX.Integration.HL7.PassthroughAdapter
             if (string.IsNullOrEmpty(m_passthroughAckResponse))
             {
                 ack.AppendFormat("MSH|^~\\&|ZenleZa||{4}|{5}|{0}||{6}|{1}|{2}|{3}\r",
-                    DateTime.Now.ToString("yyyyMMddhhmm"), Message.ControlNumber,
+                    DateTime.Now.ToString("yyyyMMddHHmm"), Message.ControlNumber,
                     (Message.IsTestMode) ? "T" : "P",
                     Message.Version,
                     Message.Sender,
