@@ -116,9 +116,7 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 								if (LocalAgentTrace.TraceSwitch.TraceInfo)
 								{
 									LocalAgentTrace.WriteLine("Sending response on TCP connection.");
-									// The byte array's ToString prints its type name, not the
-									// content.
-									LocalAgentTrace.WriteLine("Response to send: {0}", response.Response.ToString());
+									LocalAgentTrace.WriteLine("Response to send: {0}", System.Text.Encoding.ASCII.GetString(response.Response));
 								}
 								try
 								{
