@@ -99,6 +99,9 @@ namespace RENBEBEX.Integration.HL7.Communications
 				LocalAgentTrace.WriteLine("File IO Error Occured - Error was:{0}", ex.ToString()); 
 				MonitoringAgent outMonAgent = new MonitoringAgent("Communications", m_authenticationProfile);
 				outMonAgent.LogError( new Guid(), "GenericFileSystemReceiveEndpoint::" + String.Format("File IO Error Occured. Error was:{0}", ex.ToString()) ); 
+
+				// the data read so far may not be the whole message, so the file goes to ARCHIVE_ERRORS
+				throw;
 			}
 			catch( InvalidMessageException ime )
 			{

@@ -13,7 +13,7 @@ namespace RENBEBEX.Integration.HL7.Communications
 		/// </summary>
 		/// <param name="message">The message.</param>
 		/// <param name="e">The e.</param>
-		public MLLPReadException( string message, Exception e ) : base( String.Format( "MLLP READ EXCEPTION: {0}", message ), e == null ? null : e.InnerException )
+		public MLLPReadException( string message, Exception e ) : base( String.Format( "MLLP READ EXCEPTION: {0}", message ), e )
 		{
 		}
 	}

@@ -267,6 +267,10 @@ namespace RENBEBEX.Integration.HL7.Communications
 			// we only read bufferSize bytes at a time
 			byte[] temp = new byte[m_bufferSize];
 
+			// the decoder keeps the bytes of a character that is split between two reads
+			Decoder decoder = Encoding.UTF8.GetDecoder();
+			char[] chars = new char[Encoding.UTF8.GetMaxCharCount( m_bufferSize )];
+
 			try
 			{
 				// there must be a better way to do this
@@ -289,7 +293,7 @@ namespace RENBEBEX.Integration.HL7.Communications
 					}
 
 					// add the new data to the comparison string and then search for messages
-					data = FindMessages( data + Encoding.UTF8.GetString( temp, 0, bread ) );
+					data = FindMessages( data + new string( chars, 0, decoder.GetChars( temp, 0, bread, chars, 0 ) ) );
 					Array.Clear( temp, 0, temp.Length );
 				}
 				while( m_stream.CanRead );
@@ -350,10 +354,10 @@ namespace RENBEBEX.Integration.HL7.Communications
 		/// <returns>The message.</returns>
 		public string Read()
 		{
-			// set the stream timeout
-			m_stream.ReadTimeout = (int) m_timeout.TotalMilliseconds;
+			// set the stream timeout, -1 (for a zero timeout) allows us to block forever
+			m_stream.ReadTimeout = (int) m_timeout.TotalMilliseconds == 0 ? -1 : (int) m_timeout.TotalMilliseconds;
 
-			StringBuilder allData	= new StringBuilder();
+			MemoryStream allData	= new MemoryStream();
 			int bytes				= 0;
 			int numBytes			= 0;
 			byte[] temp 			= new byte[102400];
@@ -377,31 +381,36 @@ namespace RENBEBEX.Integration.HL7.Communications
 				do
 				{
 					// read the message
-					NetworkStream stream = (NetworkStream)m_stream;
 					bytes = m_stream.Read( temp, 0, temp.Length );
+
+					if( bytes == 0 )
+					{
+						// the stream has closed before a whole message arrived
+						throw new MLLPReadException( "The stream closed before a complete message was read.", null );
+					}
 
 					// summing total size of data
 					numBytes = numBytes + bytes;
 
 					// if we haven't began the message yet then look for 
-					// the presence of the mllp start byte
+					// the presence of the mllp start byte among the bytes just read
 					if( messageBegan == false )
 					{
-						messageBegan = Array.Find<byte>( temp, begin ) == bBegin;
+						messageBegan = Array.FindIndex<byte>( temp, 0, bytes, begin ) != -1;
 
-						// if true we want the index of that byte
+						// if true we want the index of that byte in all the data read
 						if( messageBegan )
 						{
-							startPosition = Array.IndexOf<byte>( temp, bBegin );
+							startPosition = numBytes - bytes + Array.IndexOf<byte>( temp, bBegin, 0, bytes );
 						}
 					}
 
 					// once the start has been found looking for the EndBlock is sufficient 
 					// to determine the message end
-					messageEnded = Array.Find<byte>( temp, end ) == bEnd;
+					messageEnded = Array.FindIndex<byte>( temp, 0, bytes, end ) != -1;
 					if( messageEnded )
 					{
-						endPosition = Array.IndexOf<byte>( temp, bEnd );
+						endPosition = numBytes - bytes + Array.IndexOf<byte>( temp, bEnd, 0, bytes );
 					}
 
 					if( LocalAgentTrace.TraceSwitch.TraceVerbose )
@@ -417,7 +426,7 @@ namespace RENBEBEX.Integration.HL7.Communications
 						}
 					}
 
-					allData.AppendFormat( "{0}", Encoding.UTF8.GetString( temp, 0, bytes ) );
+					allData.Write( temp, 0, bytes );
 					
 				}
 				// while we haven't determined a verified message is available 
@@ -462,8 +471,8 @@ namespace RENBEBEX.Integration.HL7.Communications
 
 			// use the start and end positions captured above to isolate 
 			// the entire message and return the message to the caller
-			string everything						= allData.ToString();
-			string message							= everything.Substring( startPosition, endPosition - startPosition );
+			byte[] everything						= allData.ToArray();
+			string message							= Encoding.UTF8.GetString( everything, startPosition, endPosition - startPosition );
 
 			return ( message.Trim() );
 		}

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using RENBEBEX.Integration.HL7.Communications;
 using RENBEBEX.Integration.HL7.Core;
 using RENBEBEX.Integration.HL7.PassthroughAdapter;
@@ -13,15 +16,40 @@ namespace RENBEBEX.Integration.Tests
 	public class MllpTests
 	{
 		[Fact]
-		public void ReaderFindsTwoMessagesInOneReadAndOneSplitOverTwoReads()
+		public void ReaderFindsTwoMessagesInOneReadAndOthersSplitOverTwoReadsEvenInsideACharacter()
 		{
 			var messages = new List<string>();
-			var reader = new MLLPStreamReader(new ChunkStream("\u000BA1\u001C\r\u000BA2\u001C\r\u000BB", "1\u001C\r"), TimeSpan.FromSeconds(1));
+			// The last message splits the two UTF-8 bytes of "\u00DC" between two reads.
+			var reader = new MLLPStreamReader(new ChunkStream("\u000BA1\u001C\r\u000BA2\u001C\r\u000BB", "1\u001C\r\u000BM\u00C3", "\u009C\u001C\r"), TimeSpan.FromSeconds(1));
 			reader.MessageAvailable += delegate(string message, Stream stream) { messages.Add(message); return null; };
 
 			reader.MonitorStream();
 
-			Assert.Equal(new[] { "A1\u001C", "A2\u001C", "B1\u001C" }, messages);
+			Assert.Equal(new[] { "A1\u001C", "A2\u001C", "B1\u001C", "M\u00DC\u001C" }, messages);
+		}
+
+		[Fact]
+		public void ReadReturnsOneMessageFromAnyStreamAndFailsWhenTheStreamEndsFirst()
+		{
+			// An end byte before the message, in a longer read than the next, and a character split
+			// between the two last reads.
+			var reader = new MLLPStreamReader(new ChunkStream("ACK|12345\u001C\r", "\u000BMSH|M\u00C3", "\u009C\u001C\r"), TimeSpan.FromSeconds(1));
+			Assert.Equal("MSH|M\u00DC", reader.Read());
+
+			Task<string> unfinished = Task.Run(() => new MLLPStreamReader(new ChunkStream("\u000BMSH|M"), TimeSpan.FromSeconds(1)).Read());
+			Assert.IsType<MLLPReadException>(Assert.Throws<AggregateException>(() => unfinished.Wait(5000)).InnerException);
+
+			// A zero timeout blocks until the message is there.
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			using (var client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+			using (TcpClient server = listener.AcceptTcpClient())
+			{
+				byte[] framed = Encoding.ASCII.GetBytes(AgentFixture.Frame("MSH|Z"));
+				client.GetStream().Write(framed, 0, framed.Length);
+				Assert.Equal("MSH|Z", new MLLPStreamReader(server.GetStream(), TimeSpan.Zero).Read());
+			}
+			listener.Stop();
 		}
 
 		[Fact]
@@ -55,7 +83,8 @@ namespace RENBEBEX.Integration.Tests
 		}
 
 		/// <summary>
-		/// Returns one of the given texts per Read, then the end of the stream.
+		/// Returns one of the given texts per Read, each character as one byte, then the end of the
+		/// stream.
 		/// </summary>
 		private sealed class ChunkStream : Stream
 		{
@@ -63,7 +92,7 @@ namespace RENBEBEX.Integration.Tests
 
 			public ChunkStream(params string[] chunks)
 			{
-				m_chunks = new Queue<byte[]>(chunks.Select(Encoding.ASCII.GetBytes));
+				m_chunks = new Queue<byte[]>(chunks.Select(Encoding.GetEncoding(28591).GetBytes));
 			}
 
 			public override int ReadTimeout { get; set; }
