@@ -47,9 +47,8 @@ namespace RENBEBEX.Integration.HL7.Core
             }
 
             const string msgFormat = "Message{0}.txt";
-            // File time counts 100-nanosecond ticks, so names differ unless two messages are
-            // written in the same tick. In that case the later write overwrites the earlier one.
-            string dtPostfix = DateTime.Now.ToFileTime().ToString();
+            // The clock may give two messages the same file time, so the message ID follows it.
+            string dtPostfix = DateTime.Now.ToFileTime().ToString() + "_" + message.ID.ToString();
 
             string sOut = string.Format(msgFormat, dtPostfix);
             string sFullPath = string.Format("{0}{1}", sLogPath, sOut);
@@ -96,9 +95,9 @@ namespace RENBEBEX.Integration.HL7.Core
                 }
                 #endregion
 
-                // The match is exact and case-sensitive. Configured entries are not trimmed, so
-                // "A, B" yields " B", which never matches. A missing setting gives a null array,
-                // and that throws into the general failure path.
+                // The match is exact and case-sensitive. Configured entries are trimmed, so
+                // "A, B" yields "B". A missing setting gives a null array, and that throws into
+                // the general failure path.
                 int iarrpos = Array.IndexOf(SupportedMessageTypes, HL7Msg.HL7MessageType);
 
                 if (iarrpos < 0)
@@ -111,8 +110,8 @@ namespace RENBEBEX.Integration.HL7.Core
                     MonitoringAgent monitoringAgent = new MonitoringAgent("Passthrough", base.AuthenticationProfile);
                     Guid guid = new Guid();
                     monitoringAgent.LogError(guid, "PassthroughHL7MessageProcessor::Unsupported MessageType (" + HL7Msg.HL7MessageType + ") specified.");
-                    // This exception type is what routes control to the unsupported-type handler.
-                    // Any ArgumentOutOfRangeException raised while sending takes that path too.
+                    // This exception, named for HL7MessageType, is what routes control to the
+                    // unsupported-type handler. One raised while sending takes the failure path.
                     throw new ArgumentOutOfRangeException("HL7MessageType", HL7Msg.HL7MessageType, "Unexpected message type");
                     #endregion
                 }
@@ -121,7 +120,7 @@ namespace RENBEBEX.Integration.HL7.Core
 
                 success = CreatePassthroughResult(msg, response);
             }
-            catch (ArgumentOutOfRangeException outOfRange)
+            catch (ArgumentOutOfRangeException outOfRange) when (outOfRange.ParamName == "HL7MessageType")
             {
                 // Unsupported message type code path
                 if (UnsupportedMessageResponse == UnsupportedMessageResponse.SendNAK)
@@ -251,7 +250,7 @@ namespace RENBEBEX.Integration.HL7.Core
                 string use;
 
                 // This is null when unset, so every message type fails the lookup.
-                return (base.Settings.TryGetValue("supportedMessageTypes", out use)) ? use.Split(',') : null;
+                return (base.Settings.TryGetValue("supportedMessageTypes", out use)) ? Array.ConvertAll(use.Split(','), type => type.Trim()) : null;
             }
         }
 
