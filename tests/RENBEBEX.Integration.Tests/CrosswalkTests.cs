@@ -15,6 +15,7 @@ namespace RENBEBEX.Integration.Tests
 			CrosswalkEntry accountWide = crosswalk.Add(CodeType.Gender, null);
 			accountWide.Add(new CrosswalkItem { externalCode = "M", internalCode = "Male" });
 			accountWide.@default = "Unknown";
+			crosswalk.Add(CodeType.Religion, null).@default = "None";
 			string file = Path.GetTempFileName();
 
 			crosswalk.Save(file);
@@ -26,6 +27,7 @@ namespace RENBEBEX.Integration.Tests
 			Assert.Equal("Male", loaded.GetZenleZaEquivalent(CodeType.Gender, 8, "m"));
 			Assert.Equal("Unknown", loaded.GetZenleZaEquivalent(CodeType.Gender, 8, "F"));
 			Assert.Null(loaded.GetZenleZaEquivalent(CodeType.Race, 7, "M"));
+			Assert.Equal("None", loaded.GetZenleZaEquivalent(CodeType.Religion, 7, "X"));
 			File.Delete(file);
 		}
 

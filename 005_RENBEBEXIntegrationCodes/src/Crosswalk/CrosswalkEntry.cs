@@ -118,8 +118,11 @@ namespace RENBEBEX.Integration.Codes.Crosswalk {
 
         public void Validate()
         {
-            if (this.CrosswalkItem == null)
+            if (this.IsEmpty)
                 throw new InvalidCrosswalkException("No crosswalk items or default are present for code type " + this.codeType);
+
+            if (this.CrosswalkItem == null)
+                return;
 
             List<string> externalCodes = new List<string>();
             foreach (CrosswalkItem item in this.CrosswalkItem)
