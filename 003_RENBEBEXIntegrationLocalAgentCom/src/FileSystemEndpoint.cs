@@ -96,7 +96,8 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 					}
 					catch (Exception exception)
 					{
-            Console.WriteLine(exception.ToString());
+						// A missing folder or a failed move is reported on every scan that meets it.
+						OnErrorOccured(exception);
 						m_canPoll = false;
 					}
 				}
@@ -149,7 +150,7 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 					{
 						LocalAgentTrace.WriteLine(exception.ToString());
 						// A failed file goes to ARCHIVE_ERRORS; if that move itself throws, the
-						// exception leaves the worker and polling stops.
+						// scan ends, the error is reported and the next tick scans again.
 						ArchiveMessage(file, true);
 						continue;
 					}

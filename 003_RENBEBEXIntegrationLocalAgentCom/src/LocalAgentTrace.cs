@@ -25,14 +25,14 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 				var prefix = string.Format("[{0}] ", DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt"));
 				// With no args the format is written as is, so braces in a raw text do not make
 				// string.Format throw.
-				if (args == null)
+				if (args == null || args.Length == 0)
 					Trace.WriteLine(prefix + format);
 				else
 					Trace.WriteLine(prefix + string.Format(format, args));
 			}
 			catch (Exception e)
 			{
-				Trace.WriteLine("Trace failed. Error was {0}", e.ToString());
+				Trace.WriteLine(string.Format("Trace failed. Error was {0}", e.ToString()));
 			}
 		}
 

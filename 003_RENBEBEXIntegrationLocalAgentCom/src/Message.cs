@@ -40,13 +40,15 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 		{
 			get
 			{
+				// m_config is null when the section is missing.
+				if (m_config == null)
+					return null;
+
 				foreach (MessageConfigurationElement element in m_config.Messages)
 				{
-					// An unresolvable type name gives null, and the next line then throws
-					// NullReferenceException; m_config is likewise null when the section is
-					// missing.
+					// An unresolvable type name gives null, and that entry is passed over.
 					var type = Type.GetType(element.MessageType);
-					if (type.IsInstanceOfType(this))
+					if (type != null && type.IsInstanceOfType(this))
 						return element.Settings;
 				}
 

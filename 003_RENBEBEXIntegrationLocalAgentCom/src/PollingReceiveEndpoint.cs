@@ -56,20 +56,22 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 
 		private void Execute(object state, bool timedOut)
 		{
-			// Skips a tick that starts while a run is still going, so runs never overlap.
-			if (m_processing)
+			// Skips a tick that starts while a run is still going, so runs never overlap. The flag is
+			// read and set under one lock, so two ticks cannot both pass.
+			lock(this)
 			{
-				if (LocalAgentTrace.TraceSwitch.TraceInfo)
-					LocalAgentTrace.WriteLine("Execute called again while processing still ocurring, returning immediately.");
-				return;
+				if (m_processing)
+				{
+					if (LocalAgentTrace.TraceSwitch.TraceInfo)
+						LocalAgentTrace.WriteLine("Execute called again while processing still ocurring, returning immediately.");
+					return;
+				}
+
+				m_processing = true;
 			}
 
 			try
 			{
-				lock(this)
-				{
-					m_processing = true;
-				}
 				ExecuteInternal();
 			}
 			catch (Exception exception)

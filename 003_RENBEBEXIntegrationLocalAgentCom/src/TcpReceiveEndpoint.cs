@@ -63,7 +63,16 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 			if (LocalAgentTrace.TraceSwitch.TraceInfo)
 				LocalAgentTrace.WriteLine("Starting TCP Listener on endpoint {0}", m_listener.LocalEndpoint.ToString());
 
-			m_listener.Start();
+			try
+			{
+				m_listener.Start();
+			}
+			catch (Exception exception)
+			{
+				// A port that is already in use ends the worker; the error is reported, not lost.
+				OnErrorOccured(exception);
+				return;
+			}
 
 			// AcceptTcpClient blocks, so a Stop request is seen only after the next client
 			// connects and is handled.

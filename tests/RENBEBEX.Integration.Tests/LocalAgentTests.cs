@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
+using System.Threading;
 using RENBEBEX.Integration.HL7.PassthroughAdapter;
 using Xunit;
 
@@ -32,6 +35,22 @@ namespace RENBEBEX.Integration.Tests
 			Assert.StartsWith("\u000BMSH|^~\\&|AGENT|GENERAL|LAB|FAC|", ack);
 			Assert.EndsWith("||ACK|JOB2|P|2.3\rMSA|AA|JOB2\r\u001C\r", ack);
 			Assert.Contains("SC_USERNAME=agent SC_ACCOUNTID=1001 vendorId=V-LAB accountId=2002 interfaceType=ORU MSH=MSH|^~\\&|LAB|FAC|AGENT|GENERAL|20261214101500||ADT^A01|JOB2|", m_agent.ServiceLog);
+		}
+
+		[Fact]
+		public void EndpointsReportAPortInUseAndAMissingMessageFolder()
+		{
+			int traced = m_agent.Trace.Length;
+			AgentFixture.Start(new PassthroughMessageProcessor(), false, new Dictionary<string, string> { { "port", "10891" } });
+			var files = new PassthroughFileSystemMessageProcessor();
+			AgentFixture.Start(files, false, new Dictionary<string, string> { { "pollingFrequency", "100" }, { "messagePath", Path.Combine(m_agent.Folder, "missing") + "/" } });
+
+			for (int attempt = 0; attempt < 50 && !(m_agent.Trace.Substring(traced).Contains("SocketException") && m_agent.Trace.Substring(traced).Contains("DirectoryNotFoundException")); attempt++)
+				Thread.Sleep(100);
+			files.Stop();
+
+			Assert.Contains("SocketException", m_agent.Trace.Substring(traced));
+			Assert.Contains("DirectoryNotFoundException", m_agent.Trace.Substring(traced));
 		}
 	}
 }
