@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -30,12 +31,13 @@ namespace RENBEBEX.Integration.Tests
 		private readonly StringWriter m_serviceLog = new StringWriter();
 		private readonly StringWriter m_trace = new StringWriter();
 		private readonly Process m_program;
+		private readonly HttpListener m_service;
 
 		public AgentFixture()
 		{
 			Console.SetOut(TextWriter.Synchronized(m_serviceLog));
-			var listener = InboundWebService.Program.Listen(8180);
-			new Thread(() => InboundWebService.Program.Serve(listener)) { IsBackground = true }.Start();
+			m_service = InboundWebService.Program.Listen(8180);
+			new Thread(() => InboundWebService.Program.Serve(m_service)) { IsBackground = true }.Start();
 
 			Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(Folder, "in"));
@@ -69,6 +71,24 @@ namespace RENBEBEX.Integration.Tests
 		public string Trace
 		{
 			get { return m_trace.ToString(); }
+		}
+
+		/// <summary>
+		/// Runs the action while the inbound web service stand-in is stopped, as when the remote
+		/// service is down, then serves again.
+		/// </summary>
+		public void WithServiceDown(Action action)
+		{
+			m_service.Stop();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				m_service.Start();
+				new Thread(() => InboundWebService.Program.Serve(m_service)) { IsBackground = true }.Start();
+			}
 		}
 
 		public void Dispose()

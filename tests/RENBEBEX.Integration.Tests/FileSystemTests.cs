@@ -36,6 +36,16 @@ namespace RENBEBEX.Integration.Tests
 			Assert.All(responses, response => Assert.StartsWith("MSH|^~\\&|AGENT|GENERAL|LAB|FAC|", File.ReadAllText(response)));
 			Assert.Equal(controlIDs.Select(controlID => "||ACK|" + controlID + "|P|2.3\rMSA|AA|" + controlID + "\r"),
 				responses.Select(response => File.ReadAllText(response)).Select(text => text.Substring(text.IndexOf("||ACK|"))).OrderBy(text => text));
+
+			m_agent.WithServiceDown(() =>
+			{
+				File.WriteAllText(Path.Combine(m_agent.Folder, "JOB3D.tmp"), AgentFixture.Adt("JOB3D"));
+				File.Move(Path.Combine(m_agent.Folder, "JOB3D.tmp"), Path.Combine(m_agent.Folder, "in", "JOB3D.hl7"));
+				WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*JOB3D.hl7");
+			});
+			string nak = Directory.GetFiles(Path.Combine(m_agent.Folder, "out")).Except(responses).Single();
+			Assert.EndsWith("\rMSA|AE|JOB3D|Error in sending HL7Message to Remote system.\r", File.ReadAllText(nak));
+			File.Delete(nak);
 		}
 
 		[Fact]

@@ -84,10 +84,9 @@ namespace RENBEBEX.Integration.HL7.PassthroughAdapter
                     LocalAgentTrace.WriteLine("PassthroughFileSystemMessageProcessor::Error in sending HL7Message to Remote system. Message ID: {0}", message.ID);
                 MonitoringAgent monitoringAgent = new MonitoringAgent("Passthrough", base.AuthenticationProfile);
                 monitoringAgent.LogError(default(Guid), "PassthroughFileSystemMessageProcessor::Error in sending HL7Message to Remote system. Message ID: " + message.ID.ToString());
-                if (string.IsNullOrEmpty(response))
-                {
-                    response = "Error in sending HL7Message to Remote system.";
-                }
+                // The failure is passed on, so the sender gets a NAK and not a response that
+                // reads as processed.
+                throw new ApplicationException("Error in sending HL7Message to Remote system.", e);
             }
 
             return response;

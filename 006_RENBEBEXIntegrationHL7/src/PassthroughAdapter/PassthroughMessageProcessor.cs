@@ -79,6 +79,9 @@ namespace RENBEBEX.Integration.HL7.PassthroughAdapter
                     LocalAgentTrace.WriteLine("PassthroughMessageProcessor::Error in sending HL7Message to Remote system. Message ID: {0}", message.ID);
                 MonitoringAgent monitoringAgent = new MonitoringAgent("Passthrough", base.AuthenticationProfile);
                 monitoringAgent.LogError(default(Guid), "PassthroughMessageProcessor::Error in sending HL7Message to Remote system. Message ID: " + message.ID.ToString());
+                // The failure is passed on, so the sender gets a NAK and not an ACK without a
+                // status.
+                throw new ApplicationException("Error in sending HL7Message to Remote system.", e);
             }
              
             return response;
