@@ -17,9 +17,9 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 		private const string REGULAR_EXP = @"^[0-9]{4,4}[0-1][0-9][0-3][0-9][0-2][0-9][0-6][0-9]";
 
 		private System.IO.FileInfo m_fileInfo;
-		public FileInfoWrapper(System.IO.FileInfo obj)
+		public FileInfoWrapper(System.IO.FileInfo fileInfo)
 		{
-			m_fileInfo = obj;
+			m_fileInfo = fileInfo;
 		}
 		public System.IO.FileInfo Value
 		{
@@ -66,10 +66,9 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 			string month = invalidDate.Substring(4, 2);
 			string day = invalidDate.Substring(6, 2);
 			string hour = invalidDate.Substring(8, 2);
-			// Characters 10 and 11 hold the minutes, although the variable is named second.
-			string second = invalidDate.Substring(10, 2);
+			string minute = invalidDate.Substring(10, 2);
 
-			return string.Format("{0}/{1}/{2} {3}:{4}", month, day, year, hour, second);
+			return string.Format("{0}/{1}/{2} {3}:{4}", month, day, year, hour, minute);
 		}
 
 		#endregion

@@ -161,19 +161,19 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 
 		protected virtual void ArchiveMessage(FileInfo file, bool isError)
 		{
-			string origionalFileName = string.Empty;
+			string archiveFolderName = string.Empty;
 
 			if (isError)
 			{
-				origionalFileName = "ARCHIVE_ERRORS";
+				archiveFolderName = "ARCHIVE_ERRORS";
 			}
 			else
 			{
-				origionalFileName = "ARCHIVE";
+				archiveFolderName = "ARCHIVE";
 			}
 			// MessagePath is joined without a separator, so it must end in a path separator, for
 			// example "C:\in\" giving "C:\in\ARCHIVE".
-			string archivePath = string.Format("{0}{1}", MessagePath, origionalFileName);
+			string archivePath = string.Format("{0}{1}", MessagePath, archiveFolderName);
 
 			if (!Directory.Exists(archivePath))
 			{
@@ -191,17 +191,17 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 		private FileInfo[] SortFiles(FileInfo[] files)
 		{
 
-			FileInfoWrapper[] objSort = new FileInfoWrapper[files.Length];
+			FileInfoWrapper[] sortableFiles = new FileInfoWrapper[files.Length];
 			for (int i = 0; i < files.Length; i++)
 			{
-				objSort[i] = new FileInfoWrapper(files[i]);
+				sortableFiles[i] = new FileInfoWrapper(files[i]);
 			}
 
 			try
 			{
 				// When a comparison throws, for example on a name whose digits make no valid date,
 				// the error is ignored and the files are read in the order Array.Sort left them.
-				Array.Sort(objSort);
+				Array.Sort(sortableFiles);
 			}
 			catch
 			{ }
@@ -209,7 +209,7 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 			FileInfo[] sortedFiles = new FileInfo[files.Length];
 			for (int i = 0; i < files.Length; i++)
 			{
-				sortedFiles[i] = objSort[i].Value;
+				sortedFiles[i] = sortableFiles[i].Value;
 			}
 			return sortedFiles;
 		}

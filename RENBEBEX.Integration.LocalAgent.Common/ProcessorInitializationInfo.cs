@@ -18,11 +18,11 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 		/// The settings dictionary is stored as the same reference, so later changes to it are seen
 		/// here.
 		/// </summary>
-		public ProcessorInitializationInfo(AuthenticationProfile authZProfile, EventLog log, bool isTestMode, string crosswalkFilePath, IDictionary<string, string> settings)
+		public ProcessorInitializationInfo(AuthenticationProfile authenticationProfile, EventLog log, bool isTestMode, string crosswalkFilePath, IDictionary<string, string> settings)
 		{
 			EventLog = log;
 			IsTestMode = isTestMode;
-			AuthenticationProfile = authZProfile;
+			AuthenticationProfile = authenticationProfile;
 			CrosswalkFilePath = crosswalkFilePath;
 			Settings = settings;
 		}
