@@ -68,7 +68,7 @@ namespace RENBEBEX.Integration.HL7.Core
         /// <returns>message result for passthrough</returns>
         protected override IMessageProcessingResult ProcessMessage(Message msg)
         {
-            IMessageProcessingResult success;
+            IMessageProcessingResult result;
 
             try
             {
@@ -79,72 +79,71 @@ namespace RENBEBEX.Integration.HL7.Core
                     throw new ArgumentNullException("msg");
                 }
 
-                // A message of another type leaves HL7Msg null. The next dereference throws and is
-                // reported as a failure result.
-                PassthroughHL7Message HL7Msg = msg as PassthroughHL7Message;
+                // A message of another type leaves hl7Message null. The next dereference throws and
+                // is reported as a failure result.
+                PassthroughHL7Message hl7Message = msg as PassthroughHL7Message;
 
                 if (LocalAgentTrace.TraceSwitch.TraceInfo)
                 {
-                    LocalAgentTrace.WriteLine("PassthroughHL7MessageProcessor::Processing Message ID: {0}", new object[] { msg.ID.ToString() });
+                    LocalAgentTrace.WriteLine("PassthroughHL7MessageProcessor::Processing Message ID: {0}", msg.ID.ToString());
                 }
 
                 #region Logging
                 if (LocalAgentTrace.TraceSwitch.TraceInfo)
                 {
-                    LocalAgentTrace.WriteLine("PassthroughHL7MessageProcessor::Message ID: {0}, Test Mode = {1}", new object[] { msg.ID.ToString(), this.IsTestMode.ToString() });
+                    LocalAgentTrace.WriteLine("PassthroughHL7MessageProcessor::Message ID: {0}, Test Mode = {1}", msg.ID.ToString(), this.IsTestMode.ToString());
                 }
                 #endregion
 
                 // The match is exact and case-sensitive. Configured entries are trimmed, so
                 // "A, B" yields "B". A missing setting gives a null array, and that throws into
                 // the general failure path.
-                int iarrpos = Array.IndexOf(SupportedMessageTypes, HL7Msg.HL7MessageType);
+                int typeIndex = Array.IndexOf(SupportedMessageTypes, hl7Message.HL7MessageType);
 
-                if (iarrpos < 0)
+                if (typeIndex < 0)
                 {
                     #region Unsupported Messages
                     if (LocalAgentTrace.TraceSwitch.TraceInfo)
                     {
-                        LocalAgentTrace.WriteLine("PassthroughHL7MessageProcessor::Unsupported MessageType ({0}) specified.", new object[] { HL7Msg.HL7MessageType });
+                        LocalAgentTrace.WriteLine("PassthroughHL7MessageProcessor::Unsupported MessageType ({0}) specified.", hl7Message.HL7MessageType);
                     }
                     MonitoringAgent monitoringAgent = new MonitoringAgent("Passthrough", base.AuthenticationProfile);
-                    Guid guid = new Guid();
-                    monitoringAgent.LogError(guid, "PassthroughHL7MessageProcessor::Unsupported MessageType (" + HL7Msg.HL7MessageType + ") specified.");
+                    monitoringAgent.LogError(new Guid(), "PassthroughHL7MessageProcessor::Unsupported MessageType (" + hl7Message.HL7MessageType + ") specified.");
                     // This exception, named for HL7MessageType, is what routes control to the
                     // unsupported-type handler. One raised while sending takes the failure path.
-                    throw new ArgumentOutOfRangeException("HL7MessageType", HL7Msg.HL7MessageType, "Unexpected message type");
+                    throw new ArgumentOutOfRangeException("HL7MessageType", hl7Message.HL7MessageType, "Unexpected message type");
                     #endregion
                 }
 
-                string response = this.SendMessages(HL7Msg);
+                string response = this.SendMessages(hl7Message);
 
-                success = CreatePassthroughResult(msg, response);
+                result = CreatePassthroughResult(msg, response);
             }
             catch (ArgumentOutOfRangeException outOfRange) when (outOfRange.ParamName == "HL7MessageType")
             {
                 // Unsupported message type code path
                 if (UnsupportedMessageResponse == UnsupportedMessageResponse.SendNAK)
                 {
-                    success = CreateFailureResult(msg, new ArgumentOutOfRangeException("msg", "Unexpected message type " + outOfRange.ActualValue));
+                    result = CreateFailureResult(msg, new ArgumentOutOfRangeException("msg", "Unexpected message type " + outOfRange.ActualValue));
                 }
                 else if (UnsupportedMessageResponse == UnsupportedMessageResponse.SendACK)
                 {
-                    success = CreateSuccessResult(msg);
+                    result = CreateSuccessResult(msg);
                 }
                 else
                 {
-                    LocalAgentTrace.WriteLine("Unexpected message type " + msg.GetType().Name, new object[0]);
+                    LocalAgentTrace.WriteLine("Unexpected message type " + msg.GetType().Name);
                     // With NoResponse, the caller receives a null result.
-                    success = null;
+                    result = null;
                 }
             }
             catch (Exception e)
             {
                 LogException(e);
-                success = CreateFailureResult(msg, e);
+                result = CreateFailureResult(msg, e);
             }
 
-            return success;
+            return result;
         }
 
         virtual protected string SendMessages(PassthroughHL7Message message)
