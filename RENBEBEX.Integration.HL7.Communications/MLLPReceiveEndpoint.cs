@@ -22,7 +22,7 @@ namespace RENBEBEX.Integration.HL7.Communications
 		{
 		}
 
-		private readonly int TIMEOUT				= 60000;
+		private readonly int m_timeout;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="MLLPReceiveEndpoint"/> class.
@@ -33,7 +33,7 @@ namespace RENBEBEX.Integration.HL7.Communications
 		protected MLLPReceiveEndpoint(short receivePort, bool sendResponses, int timeout) : base(receivePort)
 		{
 			m_sendResponses = sendResponses;
-			TIMEOUT = timeout;
+			m_timeout = timeout;
 		}
 
 		/// <summary>
@@ -115,7 +115,7 @@ namespace RENBEBEX.Integration.HL7.Communications
 		{
 			get
 			{
-				return TimeSpan.FromMilliseconds( TIMEOUT );
+				return TimeSpan.FromMilliseconds( m_timeout );
 			}
 		}
 

@@ -283,9 +283,9 @@ namespace RENBEBEX.Integration.HL7.Communications
 					data = FindMessages( data );
 
 					// read the message
-					int bread = m_stream.Read( temp, 0, temp.Length );
+					int bytesRead = m_stream.Read( temp, 0, temp.Length );
 
-					if( bread == 0 )
+					if( bytesRead == 0 )
 					{
 						// we're done, either the stream has closed or 
 						// we have timed out
@@ -293,7 +293,7 @@ namespace RENBEBEX.Integration.HL7.Communications
 					}
 
 					// add the new data to the comparison string and then search for messages
-					data = FindMessages( data + new string( chars, 0, decoder.GetChars( temp, 0, bread, chars, 0 ) ) );
+					data = FindMessages( data + new string( chars, 0, decoder.GetChars( temp, 0, bytesRead, chars, 0 ) ) );
 					Array.Clear( temp, 0, temp.Length );
 				}
 				while( m_stream.CanRead );
