@@ -97,14 +97,14 @@ namespace RENBEBEX.Integration.Codes.Crosswalk
             // Tries the facility-specific entry first, then the account-wide entry for the code
             // type. Returns null when neither exists, otherwise the mapped code or that entry's
             // default.
-            CrosswalkEntry item = this[code, facilityID];
-            if (item == null)
-                item = this[code];
+            CrosswalkEntry entry = this[code, facilityID];
+            if (entry == null)
+                entry = this[code];
 
-            if (item == null)
+            if (entry == null)
                 return null;
 
-            return item[externalCode, true];
+            return entry[externalCode, true];
         }
 
         public CrosswalkEntry Add(CodeType code, long? facilityID)

@@ -78,8 +78,8 @@ namespace RENBEBEX.Integration.Codes.Crosswalk {
 
                 List<CrosswalkItem> values = new List<CrosswalkItem>(CrosswalkItem);
                 CrosswalkItem found = values.Find(
-                    delegate(CrosswalkItem entry) { 
-                        return string.Compare(entry.externalCode, externalCode, ignoreCase) == 0; 
+                    delegate(CrosswalkItem item) { 
+                        return string.Compare(item.externalCode, externalCode, ignoreCase) == 0; 
                 });
 
                 if (found != null)
