@@ -23,7 +23,7 @@ namespace RENBEBEX.Integration.HL7.Core
             // This throws InvalidMessageException when the first segment is not MSH. Any other
             // malformed header surfaces as an indexing exception from the constructor.
             this.m_records = this.ParseRecords(this.m_documentData);
-            this.m_RoutingConfiguration = (MessageRoutingConfiguration)System.Configuration.ConfigurationManager.GetSection("RENBEBEX.Integration.HL7.Routing/messageRoutingConfiguration");
+            this.m_routingConfiguration = (MessageRoutingConfiguration)System.Configuration.ConfigurationManager.GetSection("RENBEBEX.Integration.HL7.Routing/messageRoutingConfiguration");
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace RENBEBEX.Integration.HL7.Core
         public MessageRoutingConfigurationElement RoutingRule
         {
             // Sender is MSH-3 and ReceivingFacility is MSH-6.
-            get { return m_RoutingConfiguration.GetRoutingRule(this.Sender, this.ReceivingFacility); }
+            get { return m_routingConfiguration.GetRoutingRule(this.Sender, this.ReceivingFacility); }
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace RENBEBEX.Integration.HL7.Core
 
         private string m_version;
 
-        private MessageRoutingConfiguration m_RoutingConfiguration;
+        private MessageRoutingConfiguration m_routingConfiguration;
 
         /// <summary>
         /// Each index below is one less than the MSH field number, for example 9 is MSH-10, the
