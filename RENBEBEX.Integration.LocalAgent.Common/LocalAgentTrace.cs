@@ -56,10 +56,10 @@ namespace RENBEBEX.Integration.LocalAgent.Common
 					ms.Position = 0;
 					using (var reader = new StreamReader(ms))
 					{
-						var final = reader.ReadToEnd();
+						var serialized = reader.ReadToEnd();
 						// The message parameter is not null-checked, so a null here throws and is
 						// logged by the catch below.
-						WriteLine("Message ID: {2}.  Logged {0} message:\r\n{1}", msg.GetType().Name, final, message.ID.ToString());
+						WriteLine("Message ID: {2}.  Logged {0} message:\r\n{1}", msg.GetType().Name, serialized, message.ID.ToString());
 						reader.Close();
 					}
 					ms.Close();
