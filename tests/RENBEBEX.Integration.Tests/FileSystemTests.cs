@@ -21,14 +21,14 @@ namespace RENBEBEX.Integration.Tests
 		[Fact]
 		public void DroppedMessageFileGetsTheInboundServiceAckAsResponseAndIsArchived()
 		{
-			string[] controlIDs = { "JOB3A", "JOB3B" };
+			string[] controlIDs = { "FILEA", "FILEB" };
 			foreach (string controlID in controlIDs)
 				File.WriteAllText(Path.Combine(m_agent.Folder, controlID + ".tmp"), AgentFixture.Adt(controlID));
 			foreach (string controlID in controlIDs)
 				File.Move(Path.Combine(m_agent.Folder, controlID + ".tmp"), Path.Combine(m_agent.Folder, "in", controlID + ".hl7"));
 
-			WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*JOB3A.hl7");
-			WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*JOB3B.hl7");
+			WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*FILEA.hl7");
+			WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*FILEB.hl7");
 
 			string[] responses = Directory.GetFiles(Path.Combine(m_agent.Folder, "out"));
 			Assert.Equal(2, responses.Length);
@@ -39,12 +39,12 @@ namespace RENBEBEX.Integration.Tests
 
 			m_agent.WithServiceDown(() =>
 			{
-				File.WriteAllText(Path.Combine(m_agent.Folder, "JOB3D.tmp"), AgentFixture.Adt("JOB3D"));
-				File.Move(Path.Combine(m_agent.Folder, "JOB3D.tmp"), Path.Combine(m_agent.Folder, "in", "JOB3D.hl7"));
-				WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*JOB3D.hl7");
+				File.WriteAllText(Path.Combine(m_agent.Folder, "FILEDOWN.tmp"), AgentFixture.Adt("FILEDOWN"));
+				File.Move(Path.Combine(m_agent.Folder, "FILEDOWN.tmp"), Path.Combine(m_agent.Folder, "in", "FILEDOWN.hl7"));
+				WaitForFile(Path.Combine(m_agent.Folder, "in", "ARCHIVE"), "*FILEDOWN.hl7");
 			});
 			string nak = Directory.GetFiles(Path.Combine(m_agent.Folder, "out")).Except(responses).Single();
-			Assert.EndsWith("\rMSA|AE|JOB3D|Error in sending HL7Message to Remote system.\r", File.ReadAllText(nak));
+			Assert.EndsWith("\rMSA|AE|FILEDOWN|Error in sending HL7Message to Remote system.\r", File.ReadAllText(nak));
 			File.Delete(nak);
 		}
 

@@ -30,14 +30,14 @@ namespace RENBEBEX.Integration.Tests
 		[Fact]
 		public void FramedAdtMessageGetsTheAckThatTheInboundServiceBuiltForIt()
 		{
-			string ack = AgentFixture.SendMllp(10791, "\u001C\r", AgentFixture.Frame(AgentFixture.Adt("JOB2")));
+			string ack = AgentFixture.SendMllp(10791, "\u001C\r", AgentFixture.Frame(AgentFixture.Adt("MLLP1")));
 
 			Assert.StartsWith("\u000BMSH|^~\\&|AGENT|GENERAL|LAB|FAC|", ack);
-			Assert.EndsWith("||ACK|JOB2|P|2.3\rMSA|AA|JOB2\r\u001C\r", ack);
-			Assert.Contains("SC_USERNAME=agent SC_ACCOUNTID=1001 vendorId=V-LAB accountId=2002 interfaceType=ORU MSH=MSH|^~\\&|LAB|FAC|AGENT|GENERAL|20261214101500||ADT^A01|JOB2|", m_agent.ServiceLog);
+			Assert.EndsWith("||ACK|MLLP1|P|2.3\rMSA|AA|MLLP1\r\u001C\r", ack);
+			Assert.Contains("SC_USERNAME=agent SC_ACCOUNTID=1001 vendorId=V-LAB accountId=2002 interfaceType=ORU MSH=MSH|^~\\&|LAB|FAC|AGENT|GENERAL|20261214101500||ADT^A01|MLLP1|", m_agent.ServiceLog);
 
-			m_agent.WithServiceDown(() => Assert.EndsWith("\rMSA|AE|JOB2D|Error in sending HL7Message to Remote system.\r\u001C\r",
-				AgentFixture.SendMllp(10791, "\u001C\r", AgentFixture.Frame(AgentFixture.Adt("JOB2D")))));
+			m_agent.WithServiceDown(() => Assert.EndsWith("\rMSA|AE|MLLPDOWN|Error in sending HL7Message to Remote system.\r\u001C\r",
+				AgentFixture.SendMllp(10791, "\u001C\r", AgentFixture.Frame(AgentFixture.Adt("MLLPDOWN")))));
 		}
 
 		[Fact]
